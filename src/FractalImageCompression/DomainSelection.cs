@@ -1,0 +1,9 @@
+namespace FractalImageCompression
+{
+    enum DomainSelection
+    {
+        EachEvenPixel,
+        EachRangeBlock,
+        EachDomainBlock,
+    }
+}

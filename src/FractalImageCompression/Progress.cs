@@ -1,0 +1,10 @@
+using System;
+
+namespace FractalImageCompression
+{
+    class Progress
+    {
+        public int Value, Maximum;
+        public bool[,] CompletedMap;
+    }
+}
