@@ -379,7 +379,11 @@ namespace FractalImageCompression
 
         private void compress()
         {
-            fractalCompImg = compressor.Compress(domainSelection, progress);
+            try
+            {
+                fractalCompImg = compressor.Compress(domainSelection, progress);
+            }
+            catch (Exception) { }
         }
 
         private void compressEnded()
