@@ -608,7 +608,7 @@ namespace FractalImageCompression
             mousePosition.Y = e.Y;
             pbImage.Invalidate();
 
-            lblCursorCoords.Text = String.Format("[{0}; {1}] [{2}; {3}]", e.X, e.Y, e.X / rangeBlockSize, e.Y / rangeBlockSize);
+            lblCursorCoords.Text = String.Format("[{0}; {1}] [{2}; {3}]", e.X, e.Y, (int)(e.X / decompressZoom) / rangeBlockSize, (int)(e.Y / decompressZoom) / rangeBlockSize);
         }
 
         private void btnCompress_Click(object sender, EventArgs e)
