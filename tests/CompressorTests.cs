@@ -28,7 +28,7 @@ namespace FractalImageCompression.Tests
             return compressor.Compress(DomainSelection.EachRangeBlock, progress);
         }
 
-        private static double MeanDifference(byte[,] a, byte[,] b)
+        internal static double MeanDifference(byte[,] a, byte[,] b)
         {
             double sum = 0;
             for (int y = 0; y < a.GetLength(0); y++)

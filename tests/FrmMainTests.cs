@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -41,6 +42,7 @@ namespace FractalImageCompression.Tests
         [SetUp]
         public void SetUp()
         {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture; // as Program.Main
             form = new FrmMain();
             tempFile = Path.GetTempFileName();
         }
@@ -149,12 +151,7 @@ namespace FractalImageCompression.Tests
             for (int i = 0; i < 12; i++)
                 Call("btnIterate_Click", null, EventArgs.Empty);
             byte[,] shown = (byte[,])Get("initialImageBuff");
-            byte[,] reduced = ImageProcessor.ScaleDown(shown);
-            double difference = 0;
-            for (int y = 0; y < 48; y++)
-                for (int x = 0; x < 64; x++)
-                    difference += Math.Abs(reduced[y, x] - picture[y, x]);
-            Assert.Less(difference / (64 * 48), 6.0);
+            Assert.Less(CompressorTests.MeanDifference(picture, ImageProcessor.ScaleDown(shown)), 6.0);
 
             // range block (3, 2) is at 2 * (24, 16) on the zoomed picture
             Click(49, 33);
