@@ -69,7 +69,12 @@ namespace FractalImageCompression.Tests
                     bmp.SetPixel(x, y, Color.FromArgb(x * 3, y * 5, (x * y) % 256));
             bmp.Save(tempFile, ImageFormat.Png);
 
+            // a file opened before, with 16 pixel range blocks, while the combo box shows 8
+            Set("fractalCompImg", CompressorTests.Compress(CompressorTests.Picture(64, 64), 16, new Progress()));
+            Call("prepareDecompress");
+
             // btnLoadImage_Click after its dialog
+            Set("fractalCompImg", null);
             ((OpenFileDialog)Get("ofd")).FileName = tempFile;
             Set("bmpOriginal", Call("loadBitmapFromFile", tempFile));
             Set("state", GuiState.Compress);

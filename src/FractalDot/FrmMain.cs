@@ -215,6 +215,7 @@ namespace FractalImageCompression
             if (bmpOriginal == null)
                 return;
 
+            rangeBlockSize = int.Parse(cbRangeSize.Text);
             int w = (bmpOriginal.Width / rangeBlockSize) * rangeBlockSize;
             int h = (bmpOriginal.Height / rangeBlockSize) * rangeBlockSize;
 
