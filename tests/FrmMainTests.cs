@@ -162,7 +162,7 @@ namespace FractalImageCompression.Tests
             Click(49, 33);
             RangeData rd = compressed.Data[2, 3];
             Assert.AreEqual(new Point(rd.DomainX, rd.DomainY), Get("selectedDomain"));
-            Assert.AreEqual(String.Format("s = {0:0.000};  o = {1:0}", rd.S, rd.O), ((Label)Get("lblLuinance")).Text);
+            Assert.AreEqual(String.Format("s = {0:0.000};  o = {1:0}", rd.S, rd.O), ((Label)Get("lblLuminance")).Text);
 
             Call("pbImage_MouseMove", null, new MouseEventArgs(MouseButtons.None, 0, 49, 33, 0));
             Assert.AreEqual("[49; 33] [3; 2]", ((Label)Get("lblCursorCoords")).Text);

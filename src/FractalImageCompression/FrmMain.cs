@@ -110,7 +110,7 @@ namespace FractalImageCompression
         {
             lblDiff.Text = "---";
             lblIsometry.Text = "---";
-            lblLuinance.Text = "---";
+            lblLuminance.Text = "---";
         }
 
         private Bitmap loadBitmapFromFile(string path)
@@ -391,7 +391,7 @@ namespace FractalImageCompression
         {
             if (fractalCompImg != null)
             {
-                FractalCompressor.SaveImageToFile(sfd.FileName, fractalCompImg, !chbSaveAsTextText.Checked);
+                FractalCompressor.SaveImageToFile(sfd.FileName, fractalCompImg, !chbSaveAsText.Checked);
             }
 
             tmrRefreshProgress.Stop();
@@ -445,7 +445,7 @@ namespace FractalImageCompression
             pbIsometry.Invalidate();
             lblIsometry.Text = transformTypeToString((TransformType)rd.Transform);
             pbLuminance.Invalidate();
-            lblLuinance.Text = String.Format("s = {0:0.000};  o = {1:0}", rd.S, rd.O);
+            lblLuminance.Text = String.Format("s = {0:0.000};  o = {1:0}", rd.S, rd.O);
             pbDiff.Invalidate();
         }
 
@@ -753,14 +753,14 @@ namespace FractalImageCompression
             this.lblIsometry = new Label();
             this.lblDiff = new Label();
             this.lblForDomain = new Label();
-            this.lblLuinance = new Label();
+            this.lblLuminance = new Label();
             this.pbReduction = new PictureBox();
             this.pbLuminance = new PictureBox();
             this.pbArrow4 = new PictureBox();
             this.lblForCompDiff = new Label();
             this.pbIsometry = new PictureBox();
             this.pnlCompress = new Panel();
-            this.chbSaveAsTextText = new CheckBox();
+            this.chbSaveAsText = new CheckBox();
             this.lblNativeSize = new Label();
             this.lblForNativeSize = new Label();
             this.lblRatio = new Label();
@@ -773,7 +773,7 @@ namespace FractalImageCompression
             this.lblForDomainSelection = new Label();
             this.cbRangeSize = new ComboBox();
             this.cbDomainSelection = new ComboBox();
-            this.lblDomainSize = new Label();
+            this.lblForRangeSize = new Label();
             this.pnlDecompress = new Panel();
             this.lblForZoom = new Label();
             this.cbZoom = new ComboBox();
@@ -866,7 +866,7 @@ namespace FractalImageCompression
             this.pnlVisual.Controls.Add(this.lblIsometry);
             this.pnlVisual.Controls.Add(this.lblDiff);
             this.pnlVisual.Controls.Add(this.lblForDomain);
-            this.pnlVisual.Controls.Add(this.lblLuinance);
+            this.pnlVisual.Controls.Add(this.lblLuminance);
             this.pnlVisual.Controls.Add(this.pbReduction);
             this.pnlVisual.Controls.Add(this.pbLuminance);
             this.pnlVisual.Controls.Add(this.pbArrow4);
@@ -1003,13 +1003,13 @@ namespace FractalImageCompression
             this.lblForDomain.Text = "found best domain block";
             this.lblForDomain.TextAlign = ContentAlignment.TopCenter;
             //
-            // lblLuinance
+            // lblLuminance
             //
-            this.lblLuinance.Location = new Point(160, 533);
-            this.lblLuinance.Name = "lblLuinance";
-            this.lblLuinance.Size = new Size(134, 13);
-            this.lblLuinance.TabIndex = 6;
-            this.lblLuinance.Text = "---";
+            this.lblLuminance.Location = new Point(160, 533);
+            this.lblLuminance.Name = "lblLuminance";
+            this.lblLuminance.Size = new Size(134, 13);
+            this.lblLuminance.TabIndex = 6;
+            this.lblLuminance.Text = "---";
             //
             // pbReduction
             //
@@ -1061,7 +1061,7 @@ namespace FractalImageCompression
             //
             // pnlCompress
             //
-            this.pnlCompress.Controls.Add(this.chbSaveAsTextText);
+            this.pnlCompress.Controls.Add(this.chbSaveAsText);
             this.pnlCompress.Controls.Add(this.lblNativeSize);
             this.pnlCompress.Controls.Add(this.lblForNativeSize);
             this.pnlCompress.Controls.Add(this.lblRatio);
@@ -1074,21 +1074,21 @@ namespace FractalImageCompression
             this.pnlCompress.Controls.Add(this.lblForDomainSelection);
             this.pnlCompress.Controls.Add(this.cbRangeSize);
             this.pnlCompress.Controls.Add(this.cbDomainSelection);
-            this.pnlCompress.Controls.Add(this.lblDomainSize);
+            this.pnlCompress.Controls.Add(this.lblForRangeSize);
             this.pnlCompress.Dock = DockStyle.Top;
             this.pnlCompress.Location = new Point(0, 105);
             this.pnlCompress.Name = "pnlCompress";
             this.pnlCompress.Size = new Size(298, 119);
             this.pnlCompress.TabIndex = 3;
             //
-            // chbSaveAsTextText
+            // chbSaveAsText
             //
-            this.chbSaveAsTextText.Location = new Point(8, 96);
-            this.chbSaveAsTextText.Name = "chbSaveAsTextText";
-            this.chbSaveAsTextText.Size = new Size(213, 17);
-            this.chbSaveAsTextText.TabIndex = 5;
-            this.chbSaveAsTextText.Text = "Save file in text format instead of binary";
-            this.chbSaveAsTextText.UseVisualStyleBackColor = true;
+            this.chbSaveAsText.Location = new Point(8, 96);
+            this.chbSaveAsText.Name = "chbSaveAsText";
+            this.chbSaveAsText.Size = new Size(213, 17);
+            this.chbSaveAsText.TabIndex = 5;
+            this.chbSaveAsText.Text = "Save file in text format instead of binary";
+            this.chbSaveAsText.UseVisualStyleBackColor = true;
             //
             // lblNativeSize
             //
@@ -1224,14 +1224,14 @@ namespace FractalImageCompression
             this.cbDomainSelection.TabIndex = 1;
             this.cbDomainSelection.SelectedIndexChanged += new EventHandler(this.cbDomainSelection_SelectedIndexChanged);
             //
-            // lblDomainSize
+            // lblForRangeSize
             //
-            this.lblDomainSize.Location = new Point(2, 36);
-            this.lblDomainSize.Name = "lblDomainSize";
-            this.lblDomainSize.Size = new Size(96, 13);
-            this.lblDomainSize.TabIndex = 2;
-            this.lblDomainSize.Text = "Range block size:";
-            this.lblDomainSize.TextAlign = ContentAlignment.TopRight;
+            this.lblForRangeSize.Location = new Point(2, 36);
+            this.lblForRangeSize.Name = "lblForRangeSize";
+            this.lblForRangeSize.Size = new Size(96, 13);
+            this.lblForRangeSize.TabIndex = 2;
+            this.lblForRangeSize.Text = "Range block size:";
+            this.lblForRangeSize.TextAlign = ContentAlignment.TopRight;
             //
             // pnlDecompress
             //
@@ -1442,7 +1442,7 @@ namespace FractalImageCompression
         private Panel pnlScroll;
         private PictureBox pbImage;
         private Panel pnlMenu;
-        private Label lblDomainSize;
+        private Label lblForRangeSize;
         private ComboBox cbRangeSize;
         private Button btnLoadImage;
         private OpenFileDialog ofd;
@@ -1463,7 +1463,7 @@ namespace FractalImageCompression
         private PictureBox pbArrow3;
         private PictureBox pbArrow2;
         private Label lblIsometry;
-        private Label lblLuinance;
+        private Label lblLuminance;
         private Label lblDiff;
         private Label lblForCompDiff;
         private PictureBox pbArrow4;
@@ -1494,7 +1494,7 @@ namespace FractalImageCompression
         private Button btnSaveCurrent;
         private Label lblForZoom;
         private ComboBox cbZoom;
-        private CheckBox chbSaveAsTextText;
+        private CheckBox chbSaveAsText;
         private Panel pnlVisual;
     }
 
