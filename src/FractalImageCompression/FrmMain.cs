@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
-using FractalImageCompression;
 
 namespace FractalImageCompression
 {
@@ -117,7 +116,7 @@ namespace FractalImageCompression
         {
             try
             {
-                Image img = Image.FromFile(ofd.FileName);
+                Image img = Image.FromFile(path);
 
                 if (img == null)
                     throw new Exception("Failed to load image");
@@ -177,12 +176,12 @@ namespace FractalImageCompression
                 case InitialImage.Black:
                     for (int i = 0; i < h; i++)
                         for (int j = 0; j < w; j++)
-                            initialImageBuff[i, j] = (byte)0;
+                            initialImageBuff[i, j] = 0;
                     break;
                 case InitialImage.White:
                     for (int i = 0; i < h; i++)
                         for (int j = 0; j < w; j++)
-                            initialImageBuff[i, j] = (byte)255;
+                            initialImageBuff[i, j] = 255;
                     break;
                 case InitialImage.BlackWhiteRaster:
                     for (int i = 0; i < h; i++)
@@ -267,12 +266,12 @@ namespace FractalImageCompression
             rangeSizeBuff = new byte[rangeBlockSize, rangeBlockSize];
             domainSizeBuff = new byte[rangeBlockSize * 2, rangeBlockSize * 2];
 
-            long rw = ((bmpOriginal.Width / rangeBlockSize) * (bmpOriginal.Height / rangeBlockSize)) * 7;
-            long ow = bmpOriginal.Width * bmpOriginal.Height + 8;
+            long resultSize = ((bmpOriginal.Width / rangeBlockSize) * (bmpOriginal.Height / rangeBlockSize)) * 7;
+            long nativeSize = bmpOriginal.Width * bmpOriginal.Height + 8;
 
-            lblResultSize.Text = getSizeString(rw);
-            lblNativeSize.Text = getSizeString(ow);
-            lblRatio.Text = String.Format("O: {0:0.0}\nN: {1:0.0}", originalSize / (float)rw, ow / (float)rw);
+            lblResultSize.Text = getSizeString(resultSize);
+            lblNativeSize.Text = getSizeString(nativeSize);
+            lblRatio.Text = String.Format("O: {0:0.0}\nN: {1:0.0}", originalSize / (float)resultSize, nativeSize / (float)resultSize);
         }
 
         private void prepareDecompress()
@@ -313,8 +312,8 @@ namespace FractalImageCompression
             if (state == GuiState.Decompress)
             {
                 rd = fractalCompImg.Data[selectedRange.Y / rangeBlockSize, selectedRange.X / rangeBlockSize];
-                selectedDomain.X = (int)rd.DomainX;
-                selectedDomain.Y = (int)rd.DomainY;
+                selectedDomain.X = rd.DomainX;
+                selectedDomain.Y = rd.DomainY;
 
                 ImageProcessor.CopyData(initialImageBuff, rangeSizeBuff, (int)(selectedRange.X * decompressZoom), (int)(selectedRange.Y * decompressZoom));
                 ImageProcessor.CopyData(initialImageBuff, domainSizeBuff, (int)(selectedDomain.X * decompressZoom), (int)(selectedDomain.Y * decompressZoom));
@@ -324,8 +323,8 @@ namespace FractalImageCompression
             else
             {
                 rd = compressor.FindBestDomain(selectedRange.X, selectedRange.Y, domainSelection);
-                selectedDomain.X = (int)rd.DomainX;
-                selectedDomain.Y = (int)rd.DomainY;
+                selectedDomain.X = rd.DomainX;
+                selectedDomain.Y = rd.DomainY;
 
                 ImageProcessor.CopyData(compressor.SourceImage, rangeSizeBuff, selectedRange.X, selectedRange.Y);
                 ImageProcessor.CopyData(compressor.SourceImage, domainSizeBuff, selectedDomain.X, selectedDomain.Y);
@@ -548,11 +547,11 @@ namespace FractalImageCompression
 
             if (state == GuiState.Locked)
             {
-                Brush brsh = new SolidBrush(Color.FromArgb(64, 0, 0, 255));
+                Brush brush = new SolidBrush(Color.FromArgb(64, 0, 0, 255));
                 for (int i = progress.CompletedMap.GetLength(0) - 1; i >= 0; i--)
                     for (int j = progress.CompletedMap.GetLength(1) - 1; j >= 0; j--)
                         if (progress.CompletedMap[i, j])
-                            gr.FillRectangle(brsh, j * rangeBlockSize, i * rangeBlockSize, rangeBlockSize - 1, rangeBlockSize - 1);
+                            gr.FillRectangle(brush, j * rangeBlockSize, i * rangeBlockSize, rangeBlockSize - 1, rangeBlockSize - 1);
                 return;
             }
 
