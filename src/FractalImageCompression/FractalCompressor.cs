@@ -12,7 +12,7 @@ namespace FractalImageCompression
         private byte[,] sourceImage;
         private byte[,] scaledDownImage;
         private uint[,] domainSumCache;
-        private uint[,] domainPowCahce;
+        private uint[,] domainPowCache;
 
 
         public byte[,] SourceImage { get { return sourceImage; } }
@@ -35,7 +35,7 @@ namespace FractalImageCompression
 
             // prepare sums for scaled down image
             domainSumCache = ImageProcessor.CountWindowSums(scaledDownImage, rangeSize);
-            domainPowCahce = ImageProcessor.CountWindowPowSums(scaledDownImage, rangeSize);
+            domainPowCache = ImageProcessor.CountWindowPowSums(scaledDownImage, rangeSize);
         }
 
 
@@ -63,7 +63,7 @@ namespace FractalImageCompression
                 for (int domainX = 0; domainX < domainWidth; domainX += step)
                 {
                     uint domainSum = domainSumCache[domainY,domainX];
-                    uint domainPow = domainPowCahce[domainY,domainX];
+                    uint domainPow = domainPowCache[domainY,domainX];
 
                     // dot product
                     uint[] xySums = new uint[ImageProcessor.TransformCount];
@@ -89,18 +89,18 @@ namespace FractalImageCompression
                     for (int transform = 0; transform < ImageProcessor.TransformCount; transform++)
                     {
                         // count contrast
-                        double denumerator = rangeSize * rangeSize;
+                        double denominator = rangeSize * rangeSize;
                         double S;
                         short O;
 
-                        double blah = denumerator * domainPow - domainSum * (double)domainSum;
-                        if (blah == 0)
+                        double contrastDenominator = denominator * domainPow - domainSum * (double)domainSum;
+                        if (contrastDenominator == 0)
                         {
                             S = 0;
                         }
                         else
                         {
-                            S = (denumerator * xySums[transform] - domainSum * (double)rangeSum) / blah;
+                            S = (denominator * xySums[transform] - domainSum * (double)rangeSum) / contrastDenominator;
                             if (S > 1)
                             {
                                 S = 1;
@@ -112,7 +112,7 @@ namespace FractalImageCompression
                         }
 
                         // count brightness
-                        double z = ((double)rangeSum - S * domainSum) / denumerator;
+                        double z = ((double)rangeSum - S * domainSum) / denominator;
                         if (z > 255)
                         {
                             O = 255;
@@ -128,7 +128,7 @@ namespace FractalImageCompression
 
                         // quadratic difference
                         double badness = (rangePow + S * (S * domainPow - 2.0 * xySums[transform] + 2.0 * O * domainSum)
-                            + O * (O * denumerator - 2.0 * rangeSum)) / denumerator;
+                            + O * (O * denominator - 2.0 * rangeSum)) / denominator;
 
                         if (badness < winnerBadness)
                         {
@@ -190,7 +190,7 @@ namespace FractalImageCompression
         public static void SaveImageToFile(string filePath, FractalCompressedImage image, bool binary)
         {
             FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-            file.Write(header, 0, 8);
+            file.Write(header, 0, header.Length);
 
             int width = image.Width, height = image.Height;
 
@@ -298,11 +298,11 @@ namespace FractalImageCompression
 
             byte[] data = new byte[8];
 
-            if (file.Read(data, 0, 8) != 8)
+            if (file.Read(data, 0, header.Length) != header.Length)
             {
                 throw new Exception("Invalid file format.");
             }
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < header.Length; i++)
             {
                 if (data[i] != header[i])
                 {
@@ -404,8 +404,8 @@ namespace FractalImageCompression
 
         public static void RenderIteration(byte[,] source, byte[,] result, FractalCompressedImage image, float zoom)
         {
-            int wRanges = image.Width / (int)image.RangeSize;
-            int hRanges = image.Height / (int)image.RangeSize;
+            int wRanges = image.Width / image.RangeSize;
+            int hRanges = image.Height / image.RangeSize;
             int rangeSize = image.RangeSize;
             RangeData[,] data = image.Data;
 
