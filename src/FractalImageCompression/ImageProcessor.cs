@@ -133,10 +133,10 @@ namespace FractalImageCompression
             {
                 for (int x = 0; x < width; x++)
                 {
-                    int sxHalf = x * 2, syHalf = y * 2;
+                    int sx = x * 2, sy = y * 2;
                     result[y,x] = (byte)(
-                        (source[syHalf,sxHalf] + source[syHalf,sxHalf + 1] +
-                        source[syHalf + 1,sxHalf] + source[syHalf + 1,sxHalf + 1]) / 4);
+                        (source[sy,sx] + source[sy,sx + 1] +
+                        source[sy + 1,sx] + source[sy + 1,sx + 1]) / 4);
                 }
             }
 
@@ -285,26 +285,26 @@ namespace FractalImageCompression
         }
 
 
-        public static void CountDifferenceImage(byte[,] src1, byte[,] src2, byte[,] rslt)
+        public static void CountDifferenceImage(byte[,] src1, byte[,] src2, byte[,] result)
         {
             int size = src1.GetLength(0);
             for (int y = 0; y < size; y++)
             {
                 for (int x = 0; x < size; x++)
                 {
-                    rslt[y,x] = (byte)Math.Max(0, Math.Min(255,
+                    result[y,x] = (byte)Math.Max(0, Math.Min(255,
                         127 + (src1[y,x] - src2[y,x])));
                 }
             }
         }
 
 
-        public unsafe static void DrawDataToImage(byte[,] source, int x, int y, int windth, 
+        public unsafe static void DrawDataToImage(byte[,] source, int x, int y, int width, 
             int height, Bitmap target8bpp)
         {
             int resX = target8bpp.Width, resY = target8bpp.Height;
 
-            float xStep = (float)windth / resX;
+            float xStep = (float)width / resX;
             float yStep = (float)height / resY;
 
             BitmapData targetData = target8bpp.LockBits(
