@@ -211,10 +211,10 @@ namespace FractalImageCompression
 
         private unsafe void prepareCompress()
         {
+            rangeBlockSize = int.Parse(cbRangeSize.Text);
             if (bmpOriginal == null)
                 return;
 
-            rangeBlockSize = int.Parse(cbRangeSize.Text);
             int w = (bmpOriginal.Width / rangeBlockSize) * rangeBlockSize;
             int h = (bmpOriginal.Height / rangeBlockSize) * rangeBlockSize;
 
@@ -511,7 +511,6 @@ namespace FractalImageCompression
         private void cbRangeSize_SelectedIndexChanged(object sender, EventArgs e)
         {
             applyGuiState();
-            rangeBlockSize = int.Parse(cbRangeSize.Text);
             prepareCompress();
         }
 
